@@ -4,6 +4,18 @@ using System.Collections.ObjectModel;
 
 namespace VoidCrestMovesetCompat.Framework.Experimental;
 
+public enum CrestDiagnosticSeverity
+{
+    Trace,
+    Information,
+    Error
+}
+
+public interface ICrestDiagnosticSink
+{
+    void Write(CrestDiagnosticEvent diagnosticEvent);
+}
+
 public sealed class CrestDiagnosticEvent
 {
     public CrestDiagnosticEvent(

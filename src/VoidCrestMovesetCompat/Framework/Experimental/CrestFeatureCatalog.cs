@@ -4,6 +4,23 @@ using System.Linq;
 
 namespace VoidCrestMovesetCompat.Framework.Experimental;
 
+public enum CrestFeatureKind
+{
+    Identity,
+    Progression,
+    Attack,
+    Bind,
+    Animation,
+    Audio,
+    Visual
+}
+
+public enum CrestTransferMode
+{
+    Reference,
+    Clone
+}
+
 public sealed class CrestFeatureDescriptor
 {
     public CrestFeatureDescriptor(

@@ -4,6 +4,12 @@ using System.Linq;
 
 namespace VoidCrestMovesetCompat.Framework.Experimental;
 
+public enum CrestRecipeIssueSeverity
+{
+    Information,
+    Error
+}
+
 public sealed class CrestRecipeIssue
 {
     public CrestRecipeIssue(
