@@ -34,7 +34,7 @@ public sealed class CrestRecipeValidatorTests
     [Fact]
     public void WellFormedRecipeIsValidAndCarriesInformation()
     {
-        CrestRecipe recipe = CrestRecipeBuilder.Create("recipe", "void")
+        CrestRecipe recipe = Recipe()
             .Use(StandardCrestSlots.Identity, "hunter-identity")
             .Use(StandardCrestSlots.NormalAttack, "spin-slash")
             .Use("custom.slot", "hunter-identity")
